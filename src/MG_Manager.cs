@@ -1,6 +1,5 @@
 using FistVR;
 using MapGenerator._Atlas;
-using MapGenerator.ModularHandlers;
 using SupplyRaid;
 using System;
 using System.Collections;
@@ -547,8 +546,8 @@ namespace MapGenerator
                     sections[2] = new Section(0.64f, 0.95f, 0.33f, 0.64f, sectionBuffer);//Center Right
                     sections[3] = new Section(0.05f, 0.5f, 0.05f, 0.33f, sectionBuffer);//Bottom Left
                     sections[4] = new Section(0.5f, 0.95f, 0.05f, 0.33f, sectionBuffer);//Bottom Right
-                    sections[5] = new Section(0.05f, 0.5f, 0.33f, 0.67f, sectionBuffer);//Middle Left
-                    sections[6] = new Section(0.5f, 0.95f, 0.33f, 0.67f, sectionBuffer);//Middle Right
+                    sections[5] = new Section(0.05f, 0.5f, 0.64f, 0.95f, sectionBuffer);//Top Left
+                    sections[6] = new Section(0.5f, 0.95f, 0.64f, 0.95f, sectionBuffer);//Top Right
                     break;
                 case 8:
                     sections[0] = new Section(0.05f, 0.33f, 0.33f, 0.64f, sectionBuffer);//Center Left

@@ -1,7 +1,6 @@
 using H3MP.Networking;
 using System.Collections.Generic;
 using FistVR;
-using BepInEx.Configuration;
 using UnityEngine;
 using UnityEngine.UI;
 using System;

@@ -388,25 +388,25 @@ namespace MapGenerator
                             }
                         }
 
-                        // mainTexture counts theme positions in loadThemes but is used here as an
-                        // index into mods, so the two only line up when the orders match.
-                        if (mainTexture < mods.Count && mods[mainTexture].package.primaryTexture != null && mods[mainTexture].package.terrainMaterials != null)
+                        // The theme that supplies the terrain textures also textures its own
+                        // terrain materials.
+                        if (mainTexture == x && mods[i].package.primaryTexture != null && mods[i].package.terrainMaterials != null)
                         {
-                            for (var z = 0; z < mods[mainTexture].package.terrainMaterials.Length; z++)
+                            for (var z = 0; z < mods[i].package.terrainMaterials.Length; z++)
                             {
-                                mods[mainTexture].package.terrainMaterials[z].SetTexture(
+                                mods[i].package.terrainMaterials[z].SetTexture(
                                     "_MainTex",
-                                    mods[mainTexture].package.primaryTexture);
+                                    mods[i].package.primaryTexture);
                                 
-                                mods[mainTexture].package.terrainMaterials[z].SetTextureScale(
+                                mods[i].package.terrainMaterials[z].SetTextureScale(
                                     "_MainTex",
-                                    Vector2.one * mods[mainTexture].package.primaryScale);
+                                    Vector2.one * mods[i].package.primaryScale);
 
 
-                                if (mods[mainTexture].package.primaryNormal != null)
-                                    mods[mainTexture].package.terrainMaterials[z].SetTexture(
+                                if (mods[i].package.primaryNormal != null)
+                                    mods[i].package.terrainMaterials[z].SetTexture(
                                         "_BumpMap",
-                                        mods[mainTexture].package.primaryNormal);
+                                        mods[i].package.primaryNormal);
                             }
                         }
                         
@@ -423,12 +423,14 @@ namespace MapGenerator
 
         /// <summary>
         /// Returns the first landscape whose title matches across all mods, or null if none does.
-        /// Throws if any mod has a null package.
+        /// Mods without a package are skipped.
         /// </summary>
         public static TerrainLandscape GetLandscape(string title)
         {
             for (var i = 0; i < mods.Count; i++)
             {
+                if (mods[i] == null || mods[i].package == null)
+                    continue;
                 for (var z = 0; z < mods[i].package.landscapes.Length; z++)
                 {
                     if (mods[i].package.landscapes[z].title == title)

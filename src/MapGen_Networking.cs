@@ -4,8 +4,6 @@ using UnityEngine;
 using FistVR;
 using System.Diagnostics;
 using H3MP;
-using H3MP.Tracking;
-using H3MP.Scripts;
 using H3MP.Networking;
 using MapGenerator;
 using Taldatia;
@@ -47,7 +45,7 @@ namespace MapGenerator
 
         void Start()
         {
-            if (MapGeneratorPlugin.H3MP)
+            if (Packer.MapGeneratorPlugin.H3MP)
             {
                 Debug.Log("Map Generator: H3MP ENABLED");
                 StartNetworking();

@@ -121,13 +121,11 @@ namespace MapGenerator
         private void drawHorizontalLine(TerrainChunk chunk, int start, int end, int center)
         {
             int vertex = 0;
-            // The end is exclusive, so each row stops one vertex short of its right edge.
-            for (int x = start; x < end; x++)
+            for (int x = start; x <= end; x++)
             {
                 vertex = manager.GetVertexAtCoordinates(x, center);
-                // Guards only the upper bound; a negative index from off-grid coordinates would
-                // still throw.
-                if (vertex < chunk.colors.Length) chunk.colors[vertex].a = UnityEngine.Random.Range(.5f, 1f);
+                // Only coordinates on the chunk are painted.
+                if (x >= 0 && x <= manager.GetPolyX() && center >= 0 && center <= manager.GetPolyZ()) chunk.colors[vertex].a = UnityEngine.Random.Range(.5f, 1f);
             }
         }
     }

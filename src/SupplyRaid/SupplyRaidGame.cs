@@ -40,7 +40,9 @@ namespace SupplyRaid
             {
                 for (int i = 0; i < supplyPoints.Length; i++)
                 {
-                    // Removes points from an earlier run before the array is replaced.
+                    // Removes points from an earlier run, here and in the manager, before the array
+                    // is replaced.
+                    manager.supplyPoints.Remove(supplyPoints[i]);
                     Destroy(supplyPoints[i].gameObject);
                 }
             }
