@@ -17,8 +17,15 @@ namespace MapGenerator.Example
     {
         public static int Main(string[] args)
         {
-            int seed = args.Length > 0 ? int.Parse(args[0]) : 42;
+            ExampleScene scene = Run(args.Length > 0 ? int.Parse(args[0]) : 42);
+            if (scene == null) return 1;
+            Console.WriteLine(Describe(scene));
+            return 0;
+        }
 
+        /// <summary>Runs the start up to a generated map; null when a step did not come back.</summary>
+        public static ExampleScene Run(int seed)
+        {
             // The loader: the plug-in folder, the plug-ins it found, then this plug-in.
             string pluginPath = Path.Combine(Path.GetTempPath(), "MapGeneratorExample", "plugins");
             if (Directory.Exists(pluginPath)) Directory.Delete(pluginPath, true);
@@ -35,7 +42,7 @@ namespace MapGenerator.Example
             if (!EngineLoop.RunUntil(() => scene.menu.themeButtons.Count > 0, 100, 1f / 60f))
             {
                 Console.WriteLine("The theme package did not load.");
-                return 1;
+                return null;
             }
 
             // The player: Supply Raid, the theme, the landscape, the seed, a smaller map, generate.
@@ -55,18 +62,18 @@ namespace MapGenerator.Example
             if (!EngineLoop.RunUntil(() => scene.manager.mapGenerated, 1000, 1f / 60f))
             {
                 Console.WriteLine("The map was not generated.");
-                return 1;
+                return null;
             }
-
-            Print(scene);
-            return 0;
+            return scene;
         }
 
-        private static void Print(ExampleScene scene)
+        /// <summary>What came back: the ground, the objects placed per kind, the supply points, the navmesh.</summary>
+        public static string Describe(ExampleScene scene)
         {
             GenerationProfile profile = MG_Manager.profile;
-            Console.WriteLine();
-            Console.WriteLine("Map generated: seed " + profile.seed + ", map size " + profile.mapSize + ", themes " + string.Join(", ", profile.loadedThemes) + ", landscape " + profile.selectedLandscape);
+            StringWriter text = new StringWriter();
+            text.WriteLine();
+            text.WriteLine("Map generated: seed " + profile.seed + ", map size " + profile.mapSize + ", themes " + string.Join(", ", profile.loadedThemes) + ", landscape " + profile.selectedLandscape);
             float low = float.MaxValue, high = float.MinValue;
             foreach (TerrainChunk chunk in scene.terrainManager.chunks)
             {
@@ -76,14 +83,15 @@ namespace MapGenerator.Example
                     high = Math.Max(high, v.y);
                 }
             }
-            Console.WriteLine("Terrain: " + scene.terrainManager.chunks.Count + " chunks, heights " + low.ToString("F2") + " to " + high.ToString("F2"));
+            text.WriteLine("Terrain: " + scene.terrainManager.chunks.Count + " chunks, heights " + low.ToString("F2") + " to " + high.ToString("F2"));
             MG_Manager m = scene.manager;
-            Console.WriteLine("Terrain props: " + (m.parentTerrain.childCount - scene.terrainManager.chunks.Count) + ", structures and one-of-a-kind: " + m.parentStructures.childCount
+            text.WriteLine("Terrain props: " + (m.parentTerrain.childCount - scene.terrainManager.chunks.Count) + ", structures and one-of-a-kind: " + m.parentStructures.childCount
                 + " (" + m.generatedStructures.Count + " structures), interior: " + m.generatedStructures.Sum(s => s.interiorProps.Count(slot => slot.childCount > 0))
                 + ", environment: " + m.parentEnviroment.childCount + ", exterior: " + m.parentExteriorProps.childCount);
             for (int i = 0; i < scene.supplyRaid.supplyPoints.Length; i++)
-                Console.WriteLine("Supply point " + i + ": capture zone at " + scene.supplyRaid.supplyPoints[i].captureZone.position);
-            Console.WriteLine("Navmesh built: " + (scene.surface.navMeshData != null ? "yes" : "no"));
+                text.WriteLine("Supply point " + i + ": capture zone at " + scene.supplyRaid.supplyPoints[i].captureZone.position);
+            text.Write("Navmesh built: " + (scene.surface.navMeshData != null ? "yes" : "no"));
+            return text.ToString();
         }
     }
 }
