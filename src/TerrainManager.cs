@@ -85,12 +85,14 @@ namespace MapGenerator
             int mapSize = MG_Manager.profile.mapSize;
             int countX = Mathf.CeilToInt(mapSize * 2 / (polyX * quadSize));
             int countZ = Mathf.CeilToInt(mapSize * 2 / (polyZ * quadSize));
+            // Centred, so a map size that is not a whole number of chunks overhangs evenly.
+            Vector3 corner = new Vector3(-countX * polyX * quadSize / 2f, 0f, -countZ * polyZ * quadSize / 2f);
 
             for (int z = 0; z < countZ; z++)
             {
                 for (int x = 0; x < countX; x++)
                 {
-                    chunks.Add(CreateChunk(landscape, x, z, new Vector3(-mapSize + x * polyX * quadSize, 0f, -mapSize + z * polyZ * quadSize)));
+                    chunks.Add(CreateChunk(landscape, x, z, corner + new Vector3(x * polyX * quadSize, 0f, z * polyZ * quadSize)));
                 }
             }
             Debug.Log("Map Generator: " + chunks.Count + " terrain chunks built from " + landscape.title);
