@@ -16,22 +16,10 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
-        public string GUID { get; private set; }
-        public string Name { get; private set; }
-        public string Version { get; private set; }
-
-        public BepInPlugin(string GUID, string Name, string Version)
-        {
-            this.GUID = GUID;
-            this.Name = Name;
-            this.Version = Version;
-        }
+        public BepInPlugin(string GUID, string Name, string Version) { }
     }
 
-    public class PluginInfo
-    {
-        public BepInPlugin Metadata;
-    }
+    public class PluginInfo { }
 }
 
 namespace BepInEx.Bootstrap

@@ -318,7 +318,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime = 0.02f;
-        public static float time;
     }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
@@ -358,12 +357,9 @@ namespace UnityEngine
             scene.Add(go);
         }
 
-        public static IEnumerable<GameObject> SceneObjects { get { return scene.ToArray(); } }
-
         public static void Step(float deltaTime)
         {
             Time.deltaTime = deltaTime;
-            Time.time += deltaTime;
             frameCount++;
             List<MonoBehaviour> live = scene.ToArray()
                 .Where(go => go.activeInHierarchy)
@@ -407,7 +403,6 @@ namespace UnityEngine
             foreach (GameObject go in scene) go.inScene = false;
             scene.Clear();
             coroutines.Clear();
-            Time.time = 0;
         }
     }
 

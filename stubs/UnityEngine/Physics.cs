@@ -21,12 +21,10 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point;
-        public Vector3 normal;
         public float distance;
         public Vector3 barycentricCoordinate;
         public int triangleIndex;
         public Collider collider;
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
     }
 
     public abstract class Collider : Component
@@ -95,10 +93,6 @@ namespace UnityEngine
             float entry;
             if (!RayBox(origin, direction, min, max, t, out entry)) return false;
             t = entry;
-            Vector3 p = origin + direction * entry - center;
-            Vector3 half = size * 0.5f;
-            float nx = Math.Abs(Math.Abs(p.x) - half.x), ny = Math.Abs(Math.Abs(p.y) - half.y), nz = Math.Abs(Math.Abs(p.z) - half.z);
-            hit.normal = ny <= nx && ny <= nz ? new Vector3(0, Math.Sign(p.y), 0) : nx <= nz ? new Vector3(Math.Sign(p.x), 0, 0) : new Vector3(0, 0, Math.Sign(p.z));
             hit.triangleIndex = -1;
             return true;
         }
@@ -144,7 +138,6 @@ namespace UnityEngine
                 found = true;
                 hit.triangleIndex = i / 3;
                 hit.barycentricCoordinate = new Vector3(1f - u - w, u, w);
-                hit.normal = Vector3.Cross(e1, e2).normalized;
             }
             return found;
         }
@@ -176,7 +169,6 @@ namespace UnityEngine
                 nearest = param;
                 hit.distance = param;
                 hit.point = ray.origin + ray.direction * param;
-                hit.normal = t.TransformDirection(hit.normal);
                 hit.collider = collider;
                 hitInfo = hit;
                 any = true;
