@@ -429,7 +429,7 @@ namespace MapGenerator
         {
             for (var i = 0; i < mods.Count; i++)
             {
-                if (mods[i] == null || mods[i].package == null)
+                if (mods[i].package == null)
                     continue;
                 for (var z = 0; z < mods[i].package.landscapes.Length; z++)
                 {

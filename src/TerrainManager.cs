@@ -110,8 +110,6 @@ namespace MapGenerator
             TerrainChunk chunk = new TerrainChunk();
             chunk.x = x;
             chunk.z = z;
-            chunk.position = new Vector3Int(x, 0, z);
-            chunk.landscape = landscape;
 
             int vertexCount = (polyX + 1) * (polyZ + 1);
             chunk.vertices = new Vector3[vertexCount];
@@ -156,7 +154,6 @@ namespace MapGenerator
             chunk.mesh.uv = chunk.uvs;
             chunk.mesh.colors = chunk.colors;
             chunk.mesh.RecalculateNormals();
-            chunk.normals = chunk.mesh.normals;
 
             // Props only accept environment casts that hit a collider named "Terrain".
             chunk.terrain = new GameObject("Terrain");
@@ -174,7 +171,7 @@ namespace MapGenerator
         /// detail when switched on. Kept under the manager's raycast height, so casts from there
         /// always reach the ground.
         /// </summary>
-        public float GetHeight(TerrainLandscape landscape, float worldX, float worldZ)
+        private float GetHeight(TerrainLandscape landscape, float worldX, float worldZ)
         {
             float sampleX = startPosition.x + worldX * landscape.scaleMultiplier.x;
             float sampleZ = startPosition.y + worldZ * landscape.scaleMultiplier.z;

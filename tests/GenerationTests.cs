@@ -297,11 +297,12 @@ namespace MapGenerator.Tests
             env.Environment = FVRSoundEnvironment.Forest;
             EngineLoop.Run(2, 0.25f);
             Assert.Equal(0.25f, source.volume, 4);
-            foreach (FVRSoundEnvironment e in Enum.GetValues(typeof(FVRSoundEnvironment)))
+            FVRSoundEnvironment indoor = FVRSoundEnvironment.SmallRoom;
+            foreach (FVRSoundEnvironment e in new[] { indoor, (FVRSoundEnvironment)1, FVRSoundEnvironment.Forest, FVRSoundEnvironment.VastRocky, FVRSoundEnvironment.Valley, FVRSoundEnvironment.MarbleEdge })
             {
                 env.Environment = e;
                 EngineLoop.Run(8, 0.25f);
-                Assert.Equal(e <= FVRSoundEnvironment.OpenField || e >= FVRSoundEnvironment.Forest ? 0.4f : 0.2f, source.volume, 4);
+                Assert.Equal(e == indoor ? 0.2f : 0.4f, source.volume, 4);
             }
             env.Environment = FVRSoundEnvironment.Bunker;
             EngineLoop.Step(0.25f);

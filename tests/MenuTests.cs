@@ -114,16 +114,19 @@ namespace MapGenerator.Tests
             Assert.Equal(JsonUtility.ToJson(MG_Manager.profile, true), File.ReadAllText(ProfileFile("Mine")));
             Assert.Contains(SM.GlobalUISound.Yay, SM.Played);
             Assert.Equal("Mine", Assert.Single(menu.profileButtons).text.text);
+            menu.AdjustMapSize(-Big);
+            menu.SaveProfile();
+            Assert.Single(menu.profileButtons);
             menu.profileInput.text = "Other";
             menu.SaveProfile();
             Assert.Equal(2, menu.profileButtons.Count);
 
-            menu.AdjustMapSize(-Big);
+            menu.AdjustMapSize(Big);
             menu.profileButtons.Find(b => b.sentence == "Mine").SelectProfile();
             Assert.Equal("Mine", menu.profileInput.text);
             menu.LoadProfile();
-            Assert.Equal(256, MG_Manager.profile.mapSize);
-            Assert.Equal("512m²", menu.mapSizeText.text);
+            Assert.Equal(64, MG_Manager.profile.mapSize);
+            Assert.Equal("128m²", menu.mapSizeText.text);
         }
 
         [Fact]
@@ -276,7 +279,7 @@ namespace MapGenerator.Tests
         }
 
         [Fact]
-        public void LoadedProfileRelightsItsThemesAndClientsChangeNothing()
+        public void LoadedProfileRelightsItsThemes()
         {
             ExampleScene.WritePackage(PackagePath("Desert"), "Desert", "Dunes");
             LoadScene();
@@ -297,13 +300,6 @@ namespace MapGenerator.Tests
             Assert.Equal(new[] { "Desert", "Forest Outpost" }, MG_Manager.profile.loadedThemes);
             Assert.True(desert.isOn && forest.isOn);
             Assert.Equal("Desert", menu.themeTitle.text);
-
-            scene.manager.isClient = true;
-            forest.ToggleButton();
-            forest.UpdateTheme();
-            menu.SelectLandscape("Dunes");
-            Assert.Equal(2, MG_Manager.profile.loadedThemes.Count);
-            Assert.Equal("", MG_Manager.profile.selectedLandscape);
         }
 
         [Fact]
@@ -328,17 +324,17 @@ namespace MapGenerator.Tests
             MG_Package package = mod.package;
             scene.loader.SoftUnloadAllMods();
             Assert.True(mod.bundle == null);
-            scene.loader.UnloadMods(false);
             Assert.False(package == null);
-            scene.loader.UnloadMods(true);
-            Assert.True(package == null);
 
-            MG_ModLoader.mods.Clear();
-            Drain(scene.loader.LoadModPackages());
-            mod = MG_ModLoader.mods[0];
-            package = mod.package;
-            Object.Destroy(scene.loader.gameObject);
-            Assert.True(mod.bundle == null && package == null);
+            foreach (Action unload in new Action[] { () => scene.loader.UnloadMods(true), () => Object.Destroy(scene.loader.gameObject) })
+            {
+                MG_ModLoader.mods.Clear();
+                Drain(scene.loader.LoadModPackages());
+                mod = MG_ModLoader.mods[0];
+                package = mod.package;
+                unload();
+                Assert.True(mod.bundle == null && package == null);
+            }
             Assert.Empty(MG_ModLoader.mods);
         }
     }

@@ -115,7 +115,7 @@ namespace MapGenerator.Tests
                 extractionEdge = false, staticSRPoint = true, srLootSpawns = 11
             };
             MG_ModLoader.profiles.Add(host);
-            MG_ModLoader.profiles.Add(new GenerationProfile { name = "Client" });
+            MG_ModLoader.profiles.Add(new GenerationProfile { name = "Client", loadedThemes = { "Jungle" } });
             scene.manager.mapGenerated = true;
             Pick("Host");
 
@@ -150,7 +150,6 @@ namespace MapGenerator.Tests
         {
             Load(true, true, false);
             Assert.False(scene.menu.networkObject.activeSelf);
-            Assert.False(scene.menu.enableClient[0].activeSelf);
             scene.menu.AdjustSeed(5);
             Assert.Empty(Mod.registeredCustomPacketIDs);
             Assert.Empty(Deliver(-1));

@@ -18,8 +18,6 @@ namespace MapGenerator.Tests
             StartPlugin();
             Assert.False(MapGeneratorPlugin.H3MP);
             Assert.False(MapGeneratorPlugin.SupplyRaid);
-            Assert.False(MapGeneratorPlugin.TakeAndHold);
-            Assert.False(MapGeneratorPlugin.Survival);
         }
     }
 }

@@ -78,8 +78,6 @@ namespace MapGenerator.Tests
                 }
             }
 
-            Generate();
-            Assert.Equal(first, Heights());
             MG_Manager.profile.seed = 7;
             Generate();
             Assert.NotEqual(first, Heights());

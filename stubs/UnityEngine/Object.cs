@@ -33,8 +33,6 @@ namespace UnityEngine
 
         public override int GetHashCode() { return base.GetHashCode(); }
 
-        public override string ToString() { return name + " (" + GetType().Name + ")"; }
-
         public static T Instantiate<T>(T original) where T : Object
         {
             return Cloner.Instantiate(original, null, false, Vector3.zero, Quaternion.identity);
@@ -71,8 +69,6 @@ namespace UnityEngine
         [SerializeField] private bool m_Active = true;
         [SerializeField] public int layer;
         [NonSerialized] internal bool inScene;
-
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name)
         {
@@ -193,7 +189,7 @@ namespace UnityEngine
         }
     }
 
-    public enum Space { World, Self }
+    public enum Space { Self }
 
     public class Transform : Component
     {
@@ -236,8 +232,6 @@ namespace UnityEngine
             set { m_LocalRotation = m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value; }
         }
 
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } }
-
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
         {
             this.position = position;
@@ -246,9 +240,7 @@ namespace UnityEngine
 
         public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo)
         {
-            Quaternion turn = Quaternion.Euler(xAngle, yAngle, zAngle);
-            if (relativeTo == Space.Self) localRotation = localRotation * turn;
-            else rotation = turn * rotation;
+            localRotation = localRotation * Quaternion.Euler(xAngle, yAngle, zAngle);
         }
 
         public Vector3 TransformPoint(Vector3 point)
@@ -320,7 +312,7 @@ namespace UnityEngine
         public static float deltaTime = 0.02f;
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Log }
 
     public static class Application
     {

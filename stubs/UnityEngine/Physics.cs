@@ -8,7 +8,7 @@ namespace UnityEngine
 {
     public struct LayerMask
     {
-        private static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Environment" };
+        private static readonly string[] names = { "", "", "", "", "", "", "", "", "Environment" };
 
         public int value;
 
@@ -21,7 +21,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point;
-        public float distance;
         public Vector3 barycentricCoordinate;
         public int triangleIndex;
         public Collider collider;
@@ -167,7 +166,6 @@ namespace UnityEngine
                 float param = nearest;
                 if (!collider.LocalRaycast(origin, direction, ref hit, ref param) || param > nearest) continue;
                 nearest = param;
-                hit.distance = param;
                 hit.point = ray.origin + ray.direction * param;
                 hit.collider = collider;
                 hitInfo = hit;

@@ -82,19 +82,12 @@ namespace UnityEngine
         }
     }
 
-    public class Texture : Object
-    {
-        public int width, height;
-    }
+    public class Texture : Object { }
 
-    /// <summary>A blank placeholder: only its size is kept.</summary>
+    /// <summary>A blank placeholder.</summary>
     public class Texture2D : Texture
     {
-        public Texture2D(int width, int height)
-        {
-            this.width = width;
-            this.height = height;
-        }
+        public Texture2D(int width, int height) { }
 
         private Texture2D() { }
     }

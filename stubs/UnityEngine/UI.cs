@@ -21,8 +21,5 @@ namespace UnityEngine.UI
 
     public class Button : MonoBehaviour { }
 
-    public class Toggle : MonoBehaviour
-    {
-        public bool isOn;
-    }
+    public class Toggle : MonoBehaviour { }
 }
