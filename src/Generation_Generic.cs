@@ -62,10 +62,11 @@ namespace MapGenerator
             yield return null;
 
             UnityEngine.Random.InitState(MG_Manager.profile.seed + 7);
-            // Scaling is applied last, to everything listed in generatedObjects.
+            // Scaling is applied last, to everything listed in generatedObjects except interior
+            // props, which already take the scale of the structure they sit in.
             if (MG_Manager.profile.allScale != 1)
             {
-                foreach (GameObject genObject in mg.generatedObjects) { genObject.transform.localScale *= MG_Manager.profile.allScale; }
+                foreach (GameObject genObject in mg.generatedObjects) { if (!genObject.transform.parent || !genObject.transform.parent.GetComponentInParent<MG_Structure>()) genObject.transform.localScale *= MG_Manager.profile.allScale; }
             }
         }
 
@@ -346,6 +347,8 @@ namespace MapGenerator
 
         private void GenerateInteriorProps()
         {
+            if (mg.interiorProps.Count <= 0) return;
+
             for (int i = 0; i < mg.generatedStructures.Count; i++)
             {
                 if (mg.generatedStructures[i] == null || mg.generatedStructures[i].interiorProps.Length == 0) continue;

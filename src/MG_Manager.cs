@@ -158,6 +158,8 @@ namespace MapGenerator
                     hubStructure = hubDefault.transform;
                 }
             }
+            else
+                hubStructure = hubDefault.transform;
             
             hubStructure.gameObject.SetActive(true);
 

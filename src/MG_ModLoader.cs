@@ -225,8 +225,8 @@ namespace MapGenerator
 
         /// <summary>
         /// Rebuilds the static profiles list from every *.mappro file found anywhere under the
-        /// plugin folder. Returns null, leaving the list empty or partly filled, if no files exist
-        /// or any file fails to read.
+        /// plugin folder. Returns null, leaving the list empty, if no files exist. A file that fails
+        /// to read is skipped.
         /// </summary>
         public static List<GenerationProfile> LoadProfiles()
         {
@@ -259,9 +259,8 @@ namespace MapGenerator
                 {
                     SM.PlayGlobalUISound(SM.GlobalUISound.Tink, GM.CurrentPlayerBody.transform.position);
                     Debug.Log(e.Message);
-                    // A single unreadable or malformed file stops the whole scan, and files after
-                    // it are not loaded.
-                    return null;
+                    // An unreadable or malformed file is skipped, and the scan goes on.
+                    continue;
                 }
             }
             

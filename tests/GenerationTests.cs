@@ -120,6 +120,8 @@ namespace MapGenerator.Tests
                 Transform[] filled = s.interiorProps.Where(slot => slot.childCount > 0).ToArray();
                 Assert.Equal(2, filled.Length);
                 Assert.All(filled, slot => Near(slot.position, Kids(slot).Single().position));
+                Near(Vector3.one * 2f, s.transform.localScale);
+                Assert.All(filled, slot => Near(Vector3.one, Kids(slot).Single().localScale));
             }
             Assert.All(terrainProps, t => Near(Vector3.one * 2f, t.localScale));
             float[] env = Kids(M.parentEnviroment).Select(t => t.localScale.x).ToArray();
@@ -156,6 +158,17 @@ namespace MapGenerator.Tests
             scene.menu.AdjustSeed(1);
             Generate();
             Assert.NotEqual(map, Snapshot());
+        }
+
+        [Fact]
+        public void StructuresStillFinishTheMapWhenNoThemeHasInteriorProps()
+        {
+            Ready();
+            scene.menu.AdjustInteriorPropsPercentage(0.3f);
+            MG_ModLoader.mods[0].package.interiorProps.Clear();
+            Generate();
+            Assert.NotEmpty(M.generatedStructures);
+            Assert.All(M.generatedStructures, s => Assert.All(s.interiorProps, slot => Assert.Equal(0, slot.childCount)));
         }
 
         [Fact]
@@ -242,11 +255,24 @@ namespace MapGenerator.Tests
             scene.menu.AdjustSectionsCount(1);
             Generate();
             Assert.All(first, p => Assert.True(p == null));
+            Assert.Same(M.hubDefault.transform, M.hubStructure);
             SR_SupplyPoint[] next = scene.supplyRaid.supplyPoints;
             Assert.Equal(6, next.Length);
             Assert.Equal(next, scene.srManager.supplyPoints);
             for (int i = 0; i < 6; i++) AssertPlaced(next[i], MG_Manager.sections[i]);
             Assert.False(scene.srManager.forceStaticPlayerSupplyPoint);
+        }
+
+        [Fact]
+        public void SupplyPointMarkerThatMissesStructuresKeepsItsCastPosition()
+        {
+            Ready(MapGeneratorPlugin.SupplyRaidGUID);
+            M.SetGamemode(1);
+            Generate();
+            Vector3[] markers = M.generatedStructures.SelectMany(s => s.sosigSpawns.Concat(s.patrolPaths)).Select(t => t.position).ToArray();
+            Func<Transform, bool> onMarker = t => markers.Any(m => Vector3.Distance(m, t.position) < 1e-3f);
+            Assert.Contains(scene.supplyRaid.supplyPoints, p => onMarker(p.sosigSpawns[0]) && !onMarker(p.sosigSpawns[1])
+                || onMarker(p.patrolPaths[0].patrolPoints[0]) && !onMarker(p.patrolPaths[0].patrolPoints[1]));
         }
 
         [Fact]

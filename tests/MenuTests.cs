@@ -155,7 +155,7 @@ namespace MapGenerator.Tests
 
             File.WriteAllText(Path.Combine(pluginPath, "bad.mappro"), "not json");
             File.WriteAllText(Path.Combine(pluginPath, "good.mappro"), JsonUtility.ToJson(new GenerationProfile(), true));
-            Assert.Null(MG_ModLoader.LoadProfiles());
+            Assert.Single(MG_ModLoader.LoadProfiles());
             Assert.Contains(SM.GlobalUISound.Tink, SM.Played);
         }
 

@@ -325,10 +325,10 @@ namespace SupplyRaid
         /// </summary>
         private void SetupList(SR_SupplyPoint sr, Transform[] srList, StructureMarkerEnum type, float randomRange)
         {
-            Transform[] list = new Transform[0];
-
             for (int i = 0; i < srList.Length; i++)
             {
+                Transform[] list = new Transform[0];
+
                 // Cast to structure
                 MG_Structure structure = SupplyPointCast(srList[i], sr.captureZone.position + GetRandomXZVector(randomRange));
 

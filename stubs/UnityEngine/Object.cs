@@ -157,6 +157,16 @@ namespace UnityEngine
         public override string name { get { return m_GameObject.name; } set { m_GameObject.name = value; } }
 
         public T GetComponent<T>() where T : class { return m_GameObject.GetComponent<T>(); }
+
+        public T GetComponentInParent<T>() where T : class
+        {
+            for (Transform t = transform; t != null; t = t.parent)
+            {
+                T found = t.GetComponent<T>();
+                if (found != null) return found;
+            }
+            return null;
+        }
     }
 
     public class Behaviour : Component
